@@ -914,7 +914,7 @@ namespace Quariro.Services
 		{
 			// Exceptions from the directory walk propagate to the caller, and the callback is not
 			// invoked.
-			onQuotaCheckComplete((ulong) GetDirectorySize(Application.persistentDataPath));
+			onQuotaCheckComplete((ulong) GetDirectorySize(string.Empty));
 		}
 
 		/// <summary>
