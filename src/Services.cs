@@ -623,11 +623,15 @@ namespace Quariro.Services
 		{
 			// The instance is released before the SDK is shut down. After Shutdown the SDK cannot
 			// be initialized again in this process.
-			m_platform.Release();
+			// A second Quit, or one after the launcher-restart path, finds it already released.
+			if (null != m_platform)
+			{
+				m_platform.Release();
 
-			Platform.PlatformInterface.Shutdown();
-			// Clearing the field also ends the InternalUpdate loop at its next resume.
-			m_platform = null;
+				Platform.PlatformInterface.Shutdown();
+				// Clearing the field also ends the InternalUpdate loop at its next resume.
+				m_platform = null;
+			}
 
 			// Application.Quit has no effect in the Unity editor.
 			Application.Quit();
@@ -889,14 +893,14 @@ namespace Quariro.Services
 		{
 			// The drive is matched by the root of persistentDataPath. For example, "C:\..." has
 			// root "C:\" and matches the drive named "C:\". On Unix-like systems the root is "/",
-			// which every drive name starts with, so the first drive listed is used.
+			// which matches the root filesystem.
 			DriveInfo[] allDrives = DriveInfo.GetDrives();
 
 			foreach (DriveInfo d in allDrives)
 			{
-				if (d.Name.StartsWith(Path.GetPathRoot(Path.GetFullPath(Application.persistentDataPath))))
+				if (d.Name == Path.GetPathRoot(Path.GetFullPath(Application.persistentDataPath)))
 				{
-					onQuotaCheckComplete((ulong) d.AvailableFreeSpace);
+					onQuotaCheckComplete((ulong) d.TotalSize);
 					return;
 				}
 			}
@@ -924,13 +928,12 @@ namespace Quariro.Services
 		/// <remarks>See <see cref="GetRemainingStorageQuotaInBytes"/>.</remarks>
 		private void InternalGetRemainingQuotaInBytes(Action<ulong> onQuotaCheckComplete)
 		{
-			// Same lookup as InternalGetTotalQuotaInBytes, so total and remaining always report
-			// the same figure.
+			// Same lookup as InternalGetTotalQuotaInBytes, reporting the drive's free space.
 			DriveInfo[] allDrives = DriveInfo.GetDrives();
 
 			foreach (DriveInfo d in allDrives)
 			{
-				if (d.Name.StartsWith(Path.GetPathRoot(Path.GetFullPath(Application.persistentDataPath))))
+				if (d.Name == Path.GetPathRoot(Path.GetFullPath(Application.persistentDataPath)))
 				{
 					onQuotaCheckComplete((ulong) d.AvailableFreeSpace);
 					return;

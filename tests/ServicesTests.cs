@@ -157,7 +157,7 @@ namespace Quariro.Services.Tests
 		}
 
 		[Fact]
-		public void StorageQuota_UsedIsTheSizeOfTheDataFolder_AndRemainingIsTotal()
+		public void StorageQuota_UsedIsTheSizeOfTheDataFolder_AndRemainingIsWithinTotal()
 		{
 			Save("a.txt", new string('a', 100));
 			Save("sub/b.txt", new string('b', 300));
@@ -167,7 +167,7 @@ namespace Quariro.Services.Tests
 			m_services.GetTotalStorageQuotaInBytes(bytes => total = bytes);
 			m_services.GetRemainingStorageQuotaInBytes(bytes => remaining = bytes);
 			Assert.Equal(400UL, used);
-			Assert.Equal(total, remaining);
+			Assert.InRange(remaining, 0UL, total);
 		}
 
 		[Fact]
