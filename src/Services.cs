@@ -1150,20 +1150,20 @@ namespace Quariro.Services
 		/// <summary>
 		/// Internal implementation version of SaveFilesAsync.
 		/// </summary>
-		/// <param name="path">The paths at which to save the data.</param>
+		/// <param name="paths">The paths at which to save the data.</param>
 		/// <param name="contents">The types of saves to perform.</param>
 		/// <param name="onSaveComplete">Callback to be called upon completion of the save.</param>
 		/// <remarks>See <see cref="SaveFilesAsync"/>.</remarks>
-		private void InternalSaveFilesAsync(string[] path, string[] contents, Action<SaveResult> onSaveComplete)
+		private void InternalSaveFilesAsync(string[] paths, string[] contents, Action<SaveResult> onSaveComplete)
 		{
 			// Files are written in order and writing stops at the first failure. Earlier files
-			// stay written and later ones are not attempted. If contents is shorter than path, the
-			// missing index throws inside the try and is reported as Fail. A null path array
+			// stay written and later ones are not attempted. If contents is shorter than paths, the
+			// missing index throws inside the try and is reported as Fail. A null paths array
 			// throws outside the try.
-			for (int i = 0; i < path.Length; i++)
+			for (int i = 0; i < paths.Length; i++)
 			{
 				// Build the full path.
-				string fullPath = Application.persistentDataPath + "/" + path[i];
+				string fullPath = Application.persistentDataPath + "/" + paths[i];
 
 				try
 				{
@@ -1185,18 +1185,18 @@ namespace Quariro.Services
 		/// <summary>
 		/// Internal implementation version of SaveFilesAsync.
 		/// </summary>
-		/// <param name="path">The paths at which to save the data.</param>
+		/// <param name="paths">The paths at which to save the data.</param>
 		/// <param name="contents">The types of saves to perform.</param>
 		/// <param name="onSaveComplete">Callback to be called upon completion of the save.</param>
 		/// <remarks>See <see cref="SaveFilesAsync"/>.</remarks>
-		private void InternalSaveFilesAsync(string[] path, byte[][] contents, Action<SaveResult> onSaveComplete)
+		private void InternalSaveFilesAsync(string[] paths, byte[][] contents, Action<SaveResult> onSaveComplete)
 		{
 			UnityEngine.Debug.LogError("why is ooblets writing bytes");
 			// Same ordering and failure rules as the string overload.
-			for (int i = 0; i < path.Length; i++)
+			for (int i = 0; i < paths.Length; i++)
 			{
 				// Build the full path.
-				string fullPath = Application.persistentDataPath + "/" + path[i];
+				string fullPath = Application.persistentDataPath + "/" + paths[i];
 
 				try
 				{
